@@ -4,6 +4,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using System;
 using System.Linq;
+using Values = DocumentFormat.OpenXml.Drawing.Charts.Values;
 
 namespace WordDocumentGenerator.Library
 {
@@ -93,7 +94,8 @@ namespace WordDocumentGenerator.Library
                     // Serialize categories (x asis)
 
                     CategoryAxisData lineCategoryAxisData =
-                                        series.AppendChild<CategoryAxisData>(new CategoryAxisData());
+                                        series.GetFirstChild<CategoryAxisData>()
+                                        ?? series.AppendChild<CategoryAxisData>(new CategoryAxisData());
                     lineCategoryAxisData.RemoveAllChildren<StringReference>();
                     lineCategoryAxisData.RemoveAllChildren<NumberReference>();
 
@@ -117,7 +119,7 @@ namespace WordDocumentGenerator.Library
 
                     // Set values (y asis)
                     lineCategoryAxisData.Append(categoryStringReference);
-                    Values yVal = series.AppendChild<Values>(new Values());
+                    Values yVal = series.GetFirstChild<Values>() ?? series.AppendChild<Values>(new Values());
 
                     // Covers the same rows as the categories in this series' own column. With
                     // Count = 3 and column B it is $B$2:$B$4.
