@@ -78,9 +78,6 @@ namespace WordDocumentGenerator.Library
                     {
                         // Create a new line chart series
                         series = chart.AppendChild<LineChartSeries>(new LineChartSeries());
-
-                        UpdateSeriesText(sheetName, series, c, 1,
-                                            chartData.columnNameToSeries.Skip(i).FirstOrDefault().Key);
                        
                     }
                     else
@@ -90,6 +87,10 @@ namespace WordDocumentGenerator.Library
                         // throws.
                         series = chart.Descendants<LineChartSeries>().ElementAt(i - 1);
                     }
+
+                    // The series name follows its column's header cell (row 1)
+                    UpdateSeriesText(sheetName, series, c, 1,
+                                        chartData.columnNameToSeries.Skip(i).FirstOrDefault().Key);
 
                     // Serialize categories (x asis)
 
