@@ -70,7 +70,7 @@ namespace WordDocumentGenerator.Library
                 // One line series for each data column after the category column
                 for (int i = 1; i < chartData.columnNameToSeries.Count(); i++)
                 {
-                    string c = GetExcelColumnName(i); // Excel column (A, B, etc.)
+                    string column = GetExcelColumnName(i); // Excel column (A, B, etc.)
 
                     LineChartSeries series;
 
@@ -89,7 +89,7 @@ namespace WordDocumentGenerator.Library
                     }
 
                     // The series name follows its column's header cell (row 1)
-                    UpdateSeriesText(sheetName, series, c, 1,
+                    UpdateSeriesText(sheetName, series, column, 1,
                                         chartData.columnNameToSeries.Skip(i).FirstOrDefault().Key);
 
                     // Serialize categories (x asis)
@@ -125,8 +125,8 @@ namespace WordDocumentGenerator.Library
                     // Covers the same rows as the categories in this series' own column. With
                     // Count = 3 and column B it is $B$2:$B$4.
                     SetNumberingCache(CreateNumberReference(yVal,
-                                                    sheetName + "!$" + c + "$2:$"
-                                                                + c + "$" + (chartData.Count + 1)),
+                                                    sheetName + "!$" + column + "$2:$"
+                                                                + column + "$" + (chartData.Count + 1)),
                                                         out NumberingCache cachedValues,
                                                         out PointCount numberOfPoints);
 
